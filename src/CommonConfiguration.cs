@@ -45,7 +45,19 @@ namespace iPrint.Common
             {
                 // The root already ends in a separator, e.g. "C:\Windows\System32" gives
                 // "C:\NDPS\".
-                return Path.GetPathRoot(Environment.SystemDirectory) + "NDPS\\";
+                return SystemDrive + "NDPS\\";
+            }
+        }
+
+        /// <summary>
+        /// Gets the root of the system drive, e.g. "C:\". Mono has no system directory; there the
+        /// root is "/".
+        /// </summary>
+        internal static string SystemDrive
+        {
+            get
+            {
+                return string.IsNullOrEmpty(Environment.SystemDirectory) ? "/" : Path.GetPathRoot(Environment.SystemDirectory);
             }
         }
 

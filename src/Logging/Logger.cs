@@ -51,7 +51,7 @@ namespace iPrint.Common.Logging
 
             // Set before configuring, so appenders created from the config file can read these
             // properties.
-            log4net.GlobalContext.Properties["systemdrive"] = Path.GetPathRoot(Environment.SystemDirectory);
+            log4net.GlobalContext.Properties["systemdrive"] = CommonConfiguration.SystemDrive;
             log4net.GlobalContext.Properties["username"] = config.LoggedInUserName;
 
             // First the logger's own config file from the base directory

@@ -74,7 +74,7 @@ namespace iPrint.Common.Print {
             parameters.Add(new IPPParameter(DelimiterTag.END_ATTRIBUTES_TAG));
             IPPRequest request = IPPRequest.Create(Context, uri, ref httpSecurity, IPPVersion.VERSION_1_1, IPPOperation.OPERATION_NOVELL_MGMT, parameters);
             var returnStatus = await request.SendRequest();
-            if (returnStatus.Result == ReturnResult.SUCCESS) {
+            if (returnStatus.Result == iResult.N_SUCCESS) {
                 Logger.Debug("ListProfiles() : List Driver Profiles SUCCESS.");
                 foreach (var attributeSet in request.GetResponse().AttributeGroup) {
                     // Each printer-attributes group in the reply describes one profile. The locals
@@ -168,7 +168,7 @@ namespace iPrint.Common.Print {
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-cpu", profile_info.ResourceOS.CPUArch),
                     new IPPParameter(DelimiterTag.PRINTER_ATTRIBUTES_TAG),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "profile-keyname", profile_info.DriverName),
-                    new IPPParameter(ValueTag.INTEGER, "profile-time", System.BitConverter.GetBytes(Utils.ConvertToBigEndian((uint)time)))
+                    new IPPParameter(ValueTag.INTEGER, "profile-time", System.BitConverter.GetBytes(Net.Ipp.Utils.ConvertToBigEndian((uint)time)))
                 };
             // A null model sends no attribute, but an empty string is still sent.
             if (profile_info.PrinterModel != null) {
@@ -176,7 +176,7 @@ namespace iPrint.Common.Print {
             }
             parameters.Add(new IPPParameter(DelimiterTag.END_ATTRIBUTES_TAG));
             var returnStatus = await IPPRequest.Create(Context, uri, ref httpSecurity, IPPVersion.VERSION_1_1, IPPOperation.OPERATION_NOVELL_MGMT, parameters).SendRequest(data);
-            if (returnStatus.Result == ReturnResult.SUCCESS) {
+            if (returnStatus.Result == iResult.N_SUCCESS) {
                 Logger.Debug("CreaterProfile() : Create Driver Profile [{0}] SUCCESS.", profileName);
             } else {
                 Logger.Error("CreaterProfile() : Failed to create driver profile [{0}] {1}", profileName, returnStatus.Status.ToString());
@@ -207,7 +207,7 @@ namespace iPrint.Common.Print {
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-platform-os", profile_info.ResourceOS.OS_Name),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-cpu", profile_info.ResourceOS.CPUArch),
                     new IPPParameter(DelimiterTag.PRINTER_ATTRIBUTES_TAG),
-                    new IPPParameter(ValueTag.INTEGER, "profile-time", System.BitConverter.GetBytes(Utils.ConvertToBigEndian((uint)time)))
+                    new IPPParameter(ValueTag.INTEGER, "profile-time", System.BitConverter.GetBytes(Net.Ipp.Utils.ConvertToBigEndian((uint)time)))
                 };
             // A null model sends no attribute, but an empty string is still sent.
             if (profile_info.PrinterModel != null) {
@@ -215,7 +215,7 @@ namespace iPrint.Common.Print {
             }
             parameters.Add(new IPPParameter(DelimiterTag.END_ATTRIBUTES_TAG));
             var returnStatus = await IPPRequest.Create(Context, uri, ref httpSecurity, IPPVersion.VERSION_1_1, IPPOperation.OPERATION_NOVELL_MGMT, parameters).SendRequest(data);
-            if (returnStatus.Result == ReturnResult.SUCCESS) {
+            if (returnStatus.Result == iResult.N_SUCCESS) {
                 Logger.Debug("ModifyProfile() : Modify Driver Profile [{0}] SUCCESS.", profileName);
             } else {
                 Logger.Error("ModifyProfile() : Failed to modify driver profile [{0}] {1}", profileName, returnStatus.Status.ToString());
@@ -246,7 +246,7 @@ namespace iPrint.Common.Print {
                 };
             parameters.Add(new IPPParameter(DelimiterTag.END_ATTRIBUTES_TAG));
             var returnStatus = await IPPRequest.Create(Context, uri, ref httpSecurity, IPPVersion.VERSION_1_1, IPPOperation.OPERATION_NOVELL_MGMT, parameters).SendRequest();
-            if (returnStatus.Result == ReturnResult.SUCCESS) {
+            if (returnStatus.Result == iResult.N_SUCCESS) {
                 Logger.Debug("RemoveProfile() : Remove Driver Profile [{0}] SUCCESS.", driverProfile.ProfileName);
             } else {
                 Logger.Error("RemoveProfile() : Failed to remove driver profile [{0}] {1}", driverProfile.ProfileName, returnStatus.Status.ToString());
@@ -276,7 +276,7 @@ namespace iPrint.Common.Print {
             parameters.Add(new IPPParameter(DelimiterTag.END_ATTRIBUTES_TAG));
             var ippRequest = IPPRequest.Create(Context, uri, ref httpSecurity, IPPVersion.VERSION_1_1, IPPOperation.OPERATION_NOVELL_MGMT, parameters);
             var returnStatus = await ippRequest.SendRequest();
-            if (returnStatus.Result == ReturnResult.SUCCESS) {
+            if (returnStatus.Result == iResult.N_SUCCESS) {
                 foreach (var attributeSet in  ippRequest.GetResponse().AttributeGroup) {
                     // Manager names come back in the operation-attributes group, not in printer
                     // groups, and one attribute may carry several values, each added separately.
@@ -327,7 +327,7 @@ namespace iPrint.Common.Print {
             parameters.Add(new IPPParameter(DelimiterTag.END_ATTRIBUTES_TAG));
             var ippRequest = IPPRequest.Create(Context, uri, ref httpSecurity, IPPVersion.VERSION_1_1, IPPOperation.OPERATION_NOVELL_GET_DRV_PROFILE, parameters);
             var returnStatus = await ippRequest.SendRequest();
-            if (returnStatus.Result == ReturnResult.SUCCESS) {
+            if (returnStatus.Result == iResult.N_SUCCESS) {
                 var response = ippRequest.GetResponse();
                 var dataFilePath = response.AttachmentDataFile;
                 // The reply stores its attachment on disk. When the file is missing, nothing is

@@ -332,7 +332,7 @@ namespace iPrint.Common.Print
                 Net.Ipp.IPPOperation.OPERATION_NOVELL_RESOURCE_LIST, parameters);
 
             Net.iReturnStatus status = await ippRequest.SendRequest();
-            if (status.Result == Net.iReturnResult.SUCCESS)
+            if (status.Result == Net.iResult.N_SUCCESS)
             {
                 Logging.Logger.Debug("ListResources() : Listed resource successfully.");
 
@@ -454,7 +454,7 @@ namespace iPrint.Common.Print
                 Net.Ipp.IPPOperation.OPERATION_NOVELL_RESOURCE_ADD, parameters);
 
             Net.iReturnStatus status = await ippRequest.SendRequest(printFile);
-            if (status.Result == Net.iReturnResult.SUCCESS)
+            if (status.Result == Net.iResult.N_SUCCESS)
             {
                 Logging.Logger.Debug("AddResource() : Added resource successfully.");
             }
@@ -509,7 +509,7 @@ namespace iPrint.Common.Print
                 Net.Ipp.IPPOperation.OPERATION_NOVELL_RESOURCE_DEL, parameters);
 
             Net.iReturnStatus status = await ippRequest.SendRequest();
-            if (status.Result == Net.iReturnResult.SUCCESS)
+            if (status.Result == Net.iResult.N_SUCCESS)
             {
                 Logging.Logger.Debug("DeleteResource() : Deleted resource successfully.");
             }
@@ -558,7 +558,7 @@ namespace iPrint.Common.Print
                 parameters);
 
             Net.iReturnStatus status = await ippRequest.SendRequest();
-            if (status.Result == Net.iReturnResult.SUCCESS)
+            if (status.Result == Net.iResult.N_SUCCESS)
             {
                 Logging.Logger.Debug("AssociateMacPPDToPDE() : Associated resource successfully.");
             }

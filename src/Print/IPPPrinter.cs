@@ -42,7 +42,7 @@ namespace iPrint.Common.Print
                     DateTime statusTime = DateTime.FromFileTime(netInfo._lastStatusCheckTime);
                     if (statusTime.AddSeconds(30) > DateTime.Now)
                     {
-                        _printerStatus = (netInfo._isAcceptingJobs == true) ? iPrinterStatus.PrinterStatusSuccess : iPrinterStatus.PrinterNotAcceptingJobs;
+                        _printerStatus = (netInfo._isAcceptingJobs == true) ? iPrinterStatus.PrinterReady : iPrinterStatus.PrinterNotReady;
                         return _printerStatus;
                     }
                 }

@@ -64,7 +64,7 @@ namespace iPrint.Common.Print
                     Logging.Logger.Debug("PrintManager::Get(): psmServiceConfig is null.Fetching values.");
                     String ippServiceUri = String.Format("http://{0}/ipp", psmInfo.PsmHostAddress);
                     iReturnStatus status1 = IPPObject.Communicator.IPPGetServiceConfig(ippServiceUri, context.GetUserProfile(), psmInfo.PsmName);
-                    if ((status1.Result == iStatus.Success))
+                    if ((status1.Result == iResult.N_SUCCESS))
                     {
                         psmServiceConfig = status1.ReturnObject as PrintServiceConfig;
                         Logging.Logger.Info("PrintManager::Get(): psmServiceConfig.DSObjectName: {0} ", psmServiceConfig.DSObjectName);
@@ -147,7 +147,7 @@ namespace iPrint.Common.Print
             List<IPPParameter> reqParams = new List<IPPParameter>();
             reqParams.Add(new IPPParameter(ValueTag.KEYWORD, null, "printer-driver-store"));
             iReturnStatus status1 = AsyncHelpers.RunSync<iReturnStatus>(() => GetPrinterAttributes(_hiddenPA_URI, reqParams));
-            if (status1.Result == iStatus.Success)
+            if (status1.Result == iResult.N_SUCCESS)
             {
                 Common.Logging.Logger.Debug("PrintManager :: Initialize() : GPA is successful");
                 // ReturnObject is only the printer attribute group when one was returned; with
@@ -218,7 +218,7 @@ namespace iPrint.Common.Print
             uriParams.Add(new IPPParameter(DelimiterTag.END_ATTRIBUTES_TAG));
             IPPRequest request = IPPRequest.Create(Context, tmpPrinterUri, ref security, IPPVersion.VERSION_1_0, IPPOperation.OPERATION_GET_PRT_ATTRS, uriParams);
             var status = await request.SendRequest();
-            if (status.Result == iStatus.Success)
+            if (status.Result == iResult.N_SUCCESS)
             {
                 Common.Logging.Logger.Debug("PrintManager :: GetPrinterAttributes() : successful for printer : {0}", printerUri);
                 foreach (AttributeSet attrGroup in request.GetResponse().AttributeGroup)
@@ -307,7 +307,7 @@ namespace iPrint.Common.Print
             uriParams.Add(new IPPParameter(DelimiterTag.END_ATTRIBUTES_TAG));
             IPPRequest request = IPPRequest.Create(Context, tmpPrinterUri, ref security, IPPVersion.VERSION_1_1, IPPOperation.OPERATION_SET_PRINTER_ATTRIBUTES, uriParams);
             var status = await request.SendRequest();
-            if (status.Result == iStatus.Success)
+            if (status.Result == iResult.N_SUCCESS)
             {
                 Common.Logging.Logger.Debug("SetPrinterAttributes() : SetPrinterAttributes SUCCESS.");
             }

@@ -75,7 +75,7 @@ namespace iPrint.Common.Print
             _serverAddress = serverAddress;
             Initialize(runningPsmName, ServerAddress);
             // The host name comes from the print manager's service config, not from serverAddress.
-            _serverHostname = ServerInfo.PSMServiceConfig.DSServiceHostName;
+            _serverHostname = ServerInfo.PSMServiceConfig.ServiceHostName;
         }
 
         /// <summary>
@@ -100,11 +100,11 @@ namespace iPrint.Common.Print
                 string psmHostServerAddress;
                 iReturnStatus returnStatus = Communicator.IPPGetServiceConfig(ippUri, profile, RunningPsmName);
 
-                if (returnStatus.Result == Status.iSTATUS_SUCCESS)
+                if (returnStatus.Result == iResult.N_SUCCESS)
                 {
                     psmServiceConfig = returnStatus.ReturnObject as PrintServiceConfig;
                     psmHostServerName = psmServiceConfig.DSServerName;
-                    psmHostServerAddress = psmServiceConfig.DSServiceHostName;
+                    psmHostServerAddress = psmServiceConfig.ServiceHostName;
 
                     Logging.Logger.Debug("iPrintServer::Initialize(): psmHostServerName: {0}, psmHostServerAddress: {1}",
                         psmHostServerName, psmHostServerAddress);
@@ -218,7 +218,7 @@ namespace iPrint.Common.Print
                     IppUri ippDSUri = new IppUri(idsServiceUri);
 
                     PrintServiceConfig idsServiceConfig = new PrintServiceConfig();
-                    idsServiceConfig.DSServiceHostName = ippDSUri.HostOrServerName;
+                    idsServiceConfig.ServiceHostName = ippDSUri.HostOrServerName;
                     idsServiceConfig.DSObjectName = _printManager.IDSObjectName;
 
                     _driverStore = DriverStore.Get(Context, idsServiceConfig);
@@ -464,7 +464,7 @@ namespace iPrint.Common.Print
             iReturnStatus status = iReturnStatus.ErrorStatus();
 
             iReturnStatus validationStatus = await ValidateLdapAdmin(serverAddress, userProfile.UserName, userProfile.Password);
-            if (validationStatus.Result == Status.iSTATUS_SUCCESS)
+            if (validationStatus.Result == iResult.N_SUCCESS)
             {
                 RESTRemoteUserDto remoteUser = validationStatus.ReturnObject as RESTRemoteUserDto;
                 // After a successful remote validation the caller's profile gets the returned
@@ -481,7 +481,7 @@ namespace iPrint.Common.Print
                 iReturnStatus serviceQueryResult = await Communicator.IPPQueryService(ippUri, userProfile);
 
                 // On success ReturnObject carries the running PSM name as a string.
-                if (serviceQueryResult.Result == Status.iSTATUS_SUCCESS && serviceQueryResult.ReturnObject != null)
+                if (serviceQueryResult.Result == iResult.N_SUCCESS && serviceQueryResult.ReturnObject != null)
                 {
                     string runningPsmName = serviceQueryResult.ReturnObject as string;
 
@@ -544,7 +544,7 @@ namespace iPrint.Common.Print
 
                     status = await request.ExecuteRequest();
 
-                    if (status.Result == Status.iSTATUS_SUCCESS)
+                    if (status.Result == iResult.N_SUCCESS)
                     {
                         StringReader reader = new StringReader(request.ResponseString);
                         string line;
@@ -636,7 +636,7 @@ namespace iPrint.Common.Print
                 request.AddLoginCredential(username, password, null);
 
                 iReturnStatus status = await request.ExecuteRequest(typeof(RESTRemoteUserDto));
-                if (status.Result == Status.iSTATUS_SUCCESS)
+                if (status.Result == iResult.N_SUCCESS)
                 {
                     Logging.Logger.Debug("ValidateLdapAdmin() : Successfully Logged-in user : {0}", username);
                     RESTResponse response = request.GetResponse();

@@ -11,6 +11,9 @@ namespace iPrint.Common.Net.Ipp
     /// </summary>
     internal class Attribute
     {
+        internal const string PROFILE_NAME = "profile-name";
+        internal const string PSM_OBJECT_NAME = "psm-object-name";
+
         internal ValueTag							valueTag;
         internal short								nameLength;
         internal string								name;

@@ -482,7 +482,7 @@ namespace iPrint.Common.Net.Ipp
                             serviceConfig.DSObjectPassword = bindPassword;
                             serviceConfig.DSServerName = serverName;
                             serviceConfig.DSServerPort = serverPort;
-                            serviceConfig.DSServiceHostName = hostName.Trim();
+                            serviceConfig.ServiceHostName = hostName.Trim();
                             Logger.Debug("IPPGetServiceConfig() : serviceConfig DSObjectDN : {0}",
                                 serviceConfig.DSObjectDN);
                             returnType.ReturnObject = serviceConfig;

@@ -28,6 +28,9 @@ namespace iPrint.Common.Net.Rest.Data
         [DataMember(Name = "localDn")]
         public string localDn { get; set; }
 
+        [DataMember(Name = "connectedSecure")]
+        public bool? connectedSecure { get; set; }
+
         [DataMember(Name = "localPassword")]
         public String localPassword { get; set; }
     }

@@ -1,0 +1,4 @@
+using Xunit;
+
+// The library keeps process-wide state (contexts, communicators, caches): tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
