@@ -176,7 +176,7 @@ namespace iPrint.Common.Net.Rest
 
         /// <summary>
         /// Refreshes one printer's details from its per-printer URI, built from its ServerName and
-        /// PrinterName.
+        /// PrinterShortName, the name the server lists it under.
         /// </summary>
         internal async Task<iReturnStatus> RESTGetPrinterStatus(IPPPrinter printer)
         {
@@ -186,7 +186,7 @@ namespace iPrint.Common.Net.Rest
                 return iReturnStatus.ErrorStatus();
             }
 
-            IppUri ippUri = new IppUri($"https://{printer.ServerName}/iprint/v2/printers/{printer.PrinterName}");
+            IppUri ippUri = new IppUri($"https://{printer.ServerName}/iprint/v2/printers/{printer.PrinterShortName}");
 
             HttpSecurity security = null;
 
