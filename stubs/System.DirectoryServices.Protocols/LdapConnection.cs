@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Net;
 using System.Net.Security;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using Novell.Directory.Ldap;
 
@@ -105,7 +106,9 @@ namespace System.DirectoryServices.Protocols
             Name = attribute.Name;
             foreach (sbyte[] value in attribute.ByteValueArray)
             {
-                values.Add((byte[])(Array)value);
+                byte[] bytes = new byte[value.Length];
+                Buffer.BlockCopy(value, 0, bytes, 0, value.Length);
+                values.Add(bytes);
             }
         }
 
@@ -133,7 +136,6 @@ namespace System.DirectoryServices.Protocols
             {
                 port = int.Parse(parts[1]);
             }
-            connection.UserDefinedServerCertValidationDelegate += CheckCertificate;
         }
 
         public LdapSessionOptions SessionOptions { get; } = new LdapSessionOptions();
@@ -176,15 +178,31 @@ namespace System.DirectoryServices.Protocols
         {
             if (!connection.Connected)
             {
+                if (SessionOptions.SecureSocketLayer && SessionOptions.VerifyServerCertificate != null)
+                {
+                    VerifyCertificate();
+                }
                 connection.SecureSocketLayer = SessionOptions.SecureSocketLayer;
                 connection.Connect(host, port);
             }
         }
 
-        private bool CheckCertificate(X509Certificate certificate, SslPolicyErrors errors)
+        /// <summary>
+        /// Novell's SSL applies only the system's own checks, so the server's certificate is fetched
+        /// here first and handed to the caller's VerifyServerCertificate.
+        /// </summary>
+        private void VerifyCertificate()
         {
-            VerifyServerCertificateCallback verify = SessionOptions.VerifyServerCertificate;
-            return verify != null ? verify(this, certificate) : errors == SslPolicyErrors.None;
+            X509Certificate certificate = null;
+            using (TcpClient client = new TcpClient(host, port))
+            using (SslStream ssl = new SslStream(client.GetStream(), false, (s, c, chain, errors) => (certificate = new X509Certificate(c.GetRawCertData())) != null))
+            {
+                ssl.AuthenticateAsClient(host);
+            }
+            if (!SessionOptions.VerifyServerCertificate(this, certificate))
+            {
+                throw new LdapException("The server's certificate was refused.", LdapException.CONNECT_ERROR, host);
+            }
         }
     }
 }
