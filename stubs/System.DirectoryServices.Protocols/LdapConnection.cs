@@ -7,6 +7,8 @@ using System.Collections.ObjectModel;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
 using System.Security.Cryptography.X509Certificates;
 using Novell.Directory.Ldap;
 
@@ -165,12 +167,29 @@ namespace System.DirectoryServices.Protocols
             return new SearchResponse(entries);
         }
 
+        /// <summary>
+        /// Novell's Disconnect disposes the stream under its own reader thread, whose
+        /// ObjectDisposedException would end the process: the reader is stopped first.
+        /// </summary>
         public void Dispose()
         {
-            if (connection.Connected)
+            if (!connection.Connected)
             {
-                connection.Disconnect();
+                return;
             }
+            object state = Field(connection, "conn");
+            Thread reader = Field(state, "reader") as Thread;
+            if (reader != null && reader != Thread.CurrentThread)
+            {
+                reader.Abort();
+                reader.Join(1000);
+            }
+            connection.Disconnect();
+        }
+
+        private static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
         }
 
         /// <summary>Connects on the first request, so a search may come before the bind.</summary>
