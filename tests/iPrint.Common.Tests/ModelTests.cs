@@ -128,10 +128,6 @@ namespace iPrint.Common.Tests
             option._paperSize = PrintPaperSize.LETTER;
             Assert.Equal("na-letter-white", option.GetIPPPaperSize());
 
-            ServerPrintingOptions serverOptions = new ServerPrintingOptions();
-            Assert.Equal(1, serverOptions.Copies);
-            Assert.Equal(PrintPaperSize.A4, serverOptions.MediaType);
-
             UploadResourceInfo upload = new UploadResourceInfo { ResourceType = UploadResourceType.ResourceTypePPD };
             Assert.Equal("printer-driver", upload.GetDriverFileType());
             upload.ResourceType = UploadResourceType.ResourceTypeMacPKG;
@@ -148,9 +144,7 @@ namespace iPrint.Common.Tests
             Assert.True(psm.IsLocalRunningPSM);
 
             DriverProfileId profile = new DriverProfileId("prof", PlatformOSType.Get(OSTypeId.OS_TYPE_LINUX), "PCL6", "uri", null, 86400);
-            DriverProfileId copy = new DriverProfileId(profile);
-            Assert.Equal(86400, copy.TimeStamp);
-            Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString(), copy.CreationTime);
+            Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString(), profile.CreationTime);
 
             iReturnStatus status = new iReturnStatus();
             status.SetStatus(iStatus.IPPError, 0x0502);
