@@ -62,6 +62,7 @@ namespace iPrint.Common.Tests
             Assert.True(status.IsSuccess);
             Assert.True(communicator.GetContext().Authenticated);
             Assert.Equal("alice", communicator.GetContext().GetUserProfile().UserName);
+            Assert.Equal("Alice Smith", communicator.GetContext().UserName);
 
             status = await communicator.RESTServerLogin(Server, new UserProfile(Server, "cn=alice,o=acme", "wrong"));
             Assert.Equal(iStatus.AuthenticationFailed, status.Status);
@@ -70,7 +71,7 @@ namespace iPrint.Common.Tests
 
             status = await communicator.RESTServerLogin(Server, new UserProfile(Server, "cn=alice,o=acme", "alice-pw"));
             Assert.True(status.IsSuccess);
-            Assert.Equal("alice@" + Server, communicator.GetContext().UserDisplayName);
+            Assert.Equal("Alice Smith@" + Server, communicator.GetContext().UserDisplayName);
         }
 
         [Fact]
@@ -88,6 +89,7 @@ namespace iPrint.Common.Tests
             Assert.True((await communicator.RESTGetPrinterStatus(lobby)).IsSuccess);
             Assert.Equal("Lobby", lobby.Location);
             Assert.Equal("Visitor printer, read only", lobby.Description);
+            Assert.True(lobby.IsColorSupported);
         }
 
         [Fact]

@@ -32,6 +32,16 @@ namespace iPrint.Common.Net.Rest.Data
 
         internal static bool CopyData(RESTiPrintUserDto RESTPrintUserDto, UserProfile userProfile)
         {
+            if (RESTPrintUserDto != null && userProfile != null)
+            {
+                userProfile.GivenName = RESTPrintUserDto.firstName;
+                userProfile.Surname = RESTPrintUserDto.lastName;
+                if (!string.IsNullOrEmpty(RESTPrintUserDto.dn))
+                {
+                    userProfile.UserDN = RESTPrintUserDto.dn;
+                }
+            }
+
             return true;
         }
 
@@ -97,7 +107,7 @@ namespace iPrint.Common.Net.Rest.Data
                 printer.netInfo._isWalkupEnabled = restPrinterObj.walkupEnabled;
                 printer.netInfo._isEmailEnabled = restPrinterObj.emailEnabled;
                 printer.netInfo._isDirectPrinter = restPrinterObj.directPrinter;
-                printer.netInfo._isColorSupported = restPrinterObj.colorSupported;
+                printer.netInfo._colorSupported = restPrinterObj.colorSupported;
             }
             catch (Exception ex)
             {
