@@ -11,7 +11,7 @@ namespace iPrint.Common.Net.Ipp
     /// </summary>
     internal class Attribute
     {
-        internal const string PROFILE_NAME = "profile-name";
+        internal const string PROFILE_NAME = Extensions.Name.PROFILE_NAME;
         internal const string PSM_OBJECT_NAME = "psm-object-name";
 
         internal ValueTag							valueTag;
