@@ -19,8 +19,8 @@ namespace iPrint.Common
             {
                 // This is looked up again on every read, so it follows the current thread's
                 // identity, including impersonation; the field holds only the last result.
-                _loggedInUserName = GetCurrentUser();
-                return _loggedInUserName;
+                // The value is returned as computed, so a read on another thread can't change it.
+                return _loggedInUserName = GetCurrentUser();
             }
         }
 
@@ -105,6 +105,7 @@ namespace iPrint.Common
                     currentUser = currentUser.Split(new char[] { '\\' })[1];
                 }
             }
+            wi?.Dispose();
 
             return currentUser;
         }

@@ -16,14 +16,13 @@ namespace iPrint.Common.Net
             get { return _userDN; }
             set {
                 _userDN = value;
-                // Takes the CN from the DN. "cn=ann,o=acme" gives "ann", and with no comma CnName
-                // is everything after "cn=". The match is case-sensitive. The comma search starts
-                // at the beginning of the string, so cn must be the first component. Without
-                // "cn=", CnName keeps its old value.
-                int startIndex = _userDN.IndexOf("cn=");
+                // Takes the CN from the DN. "cn=ann,o=acme" and "ou=it,CN=ann,o=acme" give "ann",
+                // and with no comma after it CnName is everything after "cn=". The match ignores
+                // case, as the constructor does. Without "cn=", CnName keeps its old value.
+                int startIndex = _userDN.IndexOf("cn=", System.StringComparison.OrdinalIgnoreCase);
                 if (startIndex != -1) {
                     int tmpIndex = startIndex + 3;
-                    int endIndex = _userDN.IndexOf(',');
+                    int endIndex = _userDN.IndexOf(',', tmpIndex);
                     if (endIndex == -1)
                         _cnName = _userDN.Substring(tmpIndex);
                     else

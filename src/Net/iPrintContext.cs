@@ -79,10 +79,12 @@ namespace iPrint.Common.Net
         public static iPrintContext Default {
             get {
                 iPrintContext context=null;
+                string currentUser;
+                using (WindowsIdentity identity = WindowsIdentity.GetCurrent()) currentUser = identity.Name;
                 foreach (iPrintContext c in listContext) {
                     // Matches the calling thread's Windows identity, and the last match wins. If
                     // nothing matches, a new context is created and registered.
-                    if(c.LocalUser==System.Security.Principal.WindowsIdentity.GetCurrent().Name) {
+                    if(c.LocalUser==currentUser) {
                         context = c;
                     }
                 }
@@ -98,7 +100,7 @@ namespace iPrint.Common.Net
             this._naturalLanguage = "en-us";
 
             // LocalUser is fixed by the identity of the thread that constructs the context.
-            this._localUser = WindowsIdentity.GetCurrent().Name;
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent()) this._localUser = identity.Name;
         }
 
         static iPrintContext Create() {

@@ -179,15 +179,15 @@ namespace iPrint.Common.Print
 
                 // In IPP encoding, a value with no attribute name is an additional value of the
                 // attribute just before it. So the URIs from index 1 on extend
-                // "driver-ppds-associated" into a multi-valued attribute. Their order after the
-                // first entry must be kept.
+                // "driver-ppds-associated" into a multi-valued attribute; when the first entry
+                // was skipped, the next one carries the name. Their order must be kept.
                 if (associatedDrivers.Count > 1)
                 {
                     for (int i = 1; i < associatedDrivers.Count; i++)
                     {
                         additionalParameters.Add
                         (new Net.Ipp.IPPParameter
-                        (Net.Ipp.ValueTag.TAG_NAME, null, associatedDrivers[i].ResourceURI));
+                        (Net.Ipp.ValueTag.TAG_NAME, additionalParameters.Count == 0 ? "driver-ppds-associated" : null, associatedDrivers[i].ResourceURI));
                     }
                 }
             }

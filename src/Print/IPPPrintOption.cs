@@ -43,7 +43,7 @@ namespace iPrint.Common.Print
                 case PrintPaperSize.B5:
                     paperName = "iso-b5-white"; break;
                 case PrintPaperSize.LEGAL:
-                    paperName = "iso-legal-white"; break;
+                    paperName = "na-legal-white"; break;
                 case PrintPaperSize.LETTER:
                     paperName = "na-letter-white"; break;
                 case PrintPaperSize.TABLOID:

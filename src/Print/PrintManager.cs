@@ -56,13 +56,13 @@ namespace iPrint.Common.Print
             PrintManager printManager = null;
             try
             {
-                // When no config is passed, it is fetched over plain http from the host's /ipp
-                // path before the cache lookup, so this network call happens even when a cached
+                // When no config is passed, it is fetched over https from the host's /ipp path
+                // before the cache lookup, so this network call happens even when a cached
                 // manager exists.
                 if (psmServiceConfig == null)
                 {
                     Logging.Logger.Debug("PrintManager::Get(): psmServiceConfig is null.Fetching values.");
-                    String ippServiceUri = String.Format("http://{0}/ipp", psmInfo.PsmHostAddress);
+                    String ippServiceUri = String.Format("https://{0}/ipp", psmInfo.PsmHostAddress);
                     iReturnStatus status1 = IPPObject.Communicator.IPPGetServiceConfig(ippServiceUri, context.GetUserProfile(), psmInfo.PsmName);
                     if ((status1.Result == iResult.N_SUCCESS))
                     {
@@ -151,8 +151,8 @@ namespace iPrint.Common.Print
             {
                 Common.Logging.Logger.Debug("PrintManager :: Initialize() : GPA is successful");
                 // ReturnObject is only the printer attribute group when one was returned; with
-                // none the cast yields null and this loop throws.
-                foreach (Net.Ipp.Attribute attributerIter in status1.ReturnObject as List<Net.Ipp.Attribute>)
+                // none there is nothing to read, and the fallback below applies.
+                foreach (Net.Ipp.Attribute attributerIter in status1.ReturnObject as List<Net.Ipp.Attribute> ?? new List<Net.Ipp.Attribute>())
                 {
                     Common.Logging.Logger.Debug("PrintManager :: Initialize() : attributerIter.name : {0}", attributerIter.name);
                     if (attributerIter.name.Equals("printer-driver-store"))

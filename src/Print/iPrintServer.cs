@@ -167,11 +167,12 @@ namespace iPrint.Common.Print
                         Logging.Logger.Debug("iPrintServer::Initialize(): psm.PsmHostAddress: {0}", psm.PsmHostAddress);
 
                         // One match is enough to mark the entry local. The entry's host can equal
-                        // the config's server name, the service host name or the login address, or
-                        // its DN can equal the config's object DN. All comparisons ignore case.
+                        // the config's server name, the service host name or the address asked
+                        // for (the login address, or the chosen manager's after ChangeCurrentPsm),
+                        // or its DN can equal the config's object DN. All comparisons ignore case.
                         if (psm.PsmHostAddress.Equals(psmHostServerName, StringComparison.OrdinalIgnoreCase)
                             || psm.PsmHostAddress.Equals(psmHostServerAddress, StringComparison.OrdinalIgnoreCase)
-                            || psm.PsmHostAddress.Equals(ServerAddress, StringComparison.OrdinalIgnoreCase)
+                            || psm.PsmHostAddress.Equals(psmHostAddress, StringComparison.OrdinalIgnoreCase)
                             || (psm.PsmDN.Equals(psmServiceConfig.DSObjectDN, StringComparison.OrdinalIgnoreCase)))
                         {
                             Logging.Logger.Info("iPrintServer::Initialize(): Local psm running. psm.PsmHostAddress: {0}, psm.PsmName: {1}, psm.PsmIDS: {2}",
@@ -553,6 +554,9 @@ namespace iPrint.Common.Print
                         {
                             int index = line.IndexOf('=');
                             char[] charsToTrim = { '"', ' ' };
+                            // A line with no key=value, such as a blank one, is skipped.
+                            if (index < 0)
+                                continue;
 
                             string key = line.Substring(0, index);
                             // The response is read as key=value lines, and quotes and spaces are

@@ -39,6 +39,9 @@ namespace iPrint.Common.Tests
             LdapUtils.CloseConnection(null);
 
             Assert.ThrowsAny<Exception>(() => LdapUtils.GetLdapConnection("localhost", "admin", "wrong"));
+            // An unknown name or an empty password must not end in an anonymous bind.
+            Assert.ThrowsAny<Exception>(() => LdapUtils.GetLdapConnection("localhost", "nobody", "any"));
+            Assert.ThrowsAny<Exception>(() => LdapUtils.GetLdapConnection("localhost", "cn=admin,o=acme", ""));
         }
 
         [Fact]

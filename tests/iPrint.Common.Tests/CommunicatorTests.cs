@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using iPrint.Common.Net;
 using iPrint.Common.Net.Http;
 using iPrint.Common.Net.Ipp;
+using iPrint.Common.Net.Security;
 using iPrint.Common.Print;
 using Xunit;
 
@@ -84,6 +85,11 @@ namespace iPrint.Common.Tests
             Assert.Equal("ipp://localhost/ipp/P1", printers[0].PrinterUri);
             Assert.True(printers[1].IsSecurePrinter);
             Assert.True(printers[1].IsWalkUpPrinter);
+
+            // A wrong login is refused again on the retry, and the listing fails.
+            communicator.GetContext().SaveProfile(Server, "alice", "wrong");
+            Assert.Equal(iResult.N_FAILURE, (await communicator.RESTGetPrinterListFromServer(Server, new List<IPPPrinter>())).Result);
+            communicator.GetContext().RemoveProfile();
 
             IPPPrinter lobby = new IPPPrinter("ipp://localhost/ipp/P3-Lobby", "P3-Lobby");
             Assert.True((await communicator.RESTGetPrinterStatus(lobby)).IsSuccess);
@@ -165,6 +171,12 @@ namespace iPrint.Common.Tests
             Assert.Equal(iStatus.AuthenticationFailed, (await communicator.IPPGetPrinterStatus(printer)).Status);
             Assert.Equal(iPrinterStatus.PrinterAuthenticationFailed, printer.PrinterStatus);
             Assert.True(printer.IsSecurePrinter);
+
+            // The challenge's realm is kept as the server wrote it.
+            HttpSecurity security = null;
+            await IPPRequest.Create(null, new IppUri("ipp://localhost/ipp/P2-Secure"), ref security, IPPVersion.VERSION_1_1,
+                IPPOperation.OPERATION_GET_PRT_ATTRS, new List<IPPParameter> { new IPPParameter(DelimiterTag.OPERATION_ATTRIBUTES_TAG) }).SendRequest();
+            Assert.Equal("iPrint", security.Realm);
 
             await communicator.RESTServerLogin(Server, "alice", "alice-pw");
             Assert.True((await communicator.IPPGetPrinterStatus(printer)).IsSuccess);

@@ -125,6 +125,12 @@ namespace iPrint.Common.Tests
             Assert.Equal(ppd.ResourceURI, left.ResourceURI);
             Assert.Null(left.PDEName);
 
+            // A first entry without a PDE is left out; the next still names its association.
+            package = await Upload(store, mac, UploadResourceType.ResourceTypeMacPKG, "LJ PDE2 " + run, 500);
+            Assert.True((await store.AssociateMacPPDToPDE(mac, ppd, package)).IsSuccess);
+            Assert.True((await store.DeleteMacDriverPackage(mac, package, new List<PrinterDriverInfo> { new PrinterDriverInfo { DriverName = " " }, ppd })).IsSuccess);
+            Assert.Null(Assert.Single(await Drivers(store, mac)).PDEName);
+
             Assert.True((await store.AssociateMacPPDToPDE(mac, ppd, null)).IsSuccess);
             Assert.True((await store.DeletePrinterDriver(mac, ppd)).IsSuccess);
         }

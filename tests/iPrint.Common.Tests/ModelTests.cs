@@ -74,9 +74,10 @@ namespace iPrint.Common.Tests
         public void UserProfile_TakesCnFromDnAndDisplayNameFromNames()
         {
             UserProfile profile = new UserProfile("srv", "CN=admin,o=acme", "pw");
-            Assert.Null(profile.CnName);   // the cn match is case-sensitive
-            profile.UserDN = "cn=admin,o=acme";
             Assert.Equal("admin", profile.CnName);
+            profile.UserDN = "ou=it,cn=root,o=acme";   // cn need not come first
+            Assert.Equal("root", profile.CnName);
+            profile.UserDN = "cn=admin,o=acme";
             Assert.Equal("admin", profile.UserDisplayName);
             profile.GivenName = "Ada";
             Assert.Equal("admin", profile.UserDisplayName);
@@ -127,6 +128,8 @@ namespace iPrint.Common.Tests
             Assert.Equal("iso-a4-white", option.GetIPPPaperSize());
             option._paperSize = PrintPaperSize.LETTER;
             Assert.Equal("na-letter-white", option.GetIPPPaperSize());
+            option._paperSize = PrintPaperSize.LEGAL;
+            Assert.Equal("na-legal-white", option.GetIPPPaperSize());
 
             UploadResourceInfo upload = new UploadResourceInfo { ResourceType = UploadResourceType.ResourceTypePPD };
             Assert.Equal("printer-driver", upload.GetDriverFileType());

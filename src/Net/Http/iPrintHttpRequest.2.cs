@@ -298,6 +298,7 @@ namespace iPrint.Common.Net.Http
                     this.httpWebRequest.SendChunked = true;
                 }
 
+                FileStream filestream = null;
                 try
                 {
                     Stream requestStream = await httpWebRequest.GetRequestStreamAsync();
@@ -308,7 +309,9 @@ namespace iPrint.Common.Net.Http
                     if (fileAttachmentPath != null)
                     {
                         // Send file attachment
-                        FileStream filestream = new FileStream(fileAttachmentPath, FileMode.Open);
+                        // Read access only, so a read-only file, or one another process is
+                        // writing, can still be sent.
+                        filestream = new FileStream(fileAttachmentPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                         long FileSizeInBytes = filestream.Length;
                         long DataSentInBytes = 0;
                         // Progress is reported only when the whole percentage rises. For example,
@@ -392,6 +395,11 @@ namespace iPrint.Common.Net.Http
                     Logger.Error(e, "DoHttpPost() : Exception occurred");
                     LastStatus.SetStatus(iStatus.Failure);
                 }
+                finally
+                {
+                    // Also on a failed write, so the file isn't left open.
+                    filestream?.Close();
+                }
 
                 break;
             }
@@ -412,7 +420,7 @@ namespace iPrint.Common.Net.Http
                 if (!String.IsNullOrEmpty(response))
                 {
                     // Upper-casing makes the scheme and realm matching case-insensitive; the
-                    // stored realm is upper-case too.
+                    // stored realm keeps the case the server sent.
                     response = response.ToUpper();
                     if (response.Contains("BASIC"))
                     {
@@ -430,9 +438,9 @@ namespace iPrint.Common.Net.Http
                     // Always expecting best case scenario
                     if (response.Contains("REALM"))
                     {
-                        // Takes the text after the first '=' following REALM. Example: BASIC
-                        // REALM="PRINT" gives PRINT.
-                        string realm = response.Substring(response.IndexOf("REALM")).Split('=')[1].Trim('"');
+                        // Takes the text after the first '=' following realm, up to the next
+                        // parameter. Example: Digest realm="Print", nonce="ab" gives Print.
+                        string realm = httpWebResponse.Headers[HttpResponseHeader.WwwAuthenticate].Substring(response.IndexOf("REALM")).Split('=')[1].Split(',')[0].Trim().Trim('"');
                         security.Realm = realm;
                     }
                 }

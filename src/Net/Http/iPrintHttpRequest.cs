@@ -299,6 +299,7 @@ namespace iPrint.Common.Net.Http
 
                 }
 
+                System.IO.FileStream filestream = null;
                 try
                 {
                     Stream reqStream = await httpWebRequest.GetRequestStreamAsync();
@@ -308,7 +309,9 @@ namespace iPrint.Common.Net.Http
                     {
                         // FileMode.Open throws if the file is missing. That is caught below and
                         // reported as Failure.
-                        System.IO.FileStream filestream = new System.IO.FileStream(fileAttachmentPath, System.IO.FileMode.Open);
+                        // Opened for reading only, so a read-only file, or one another process is
+                        // writing, can still be sent.
+                        filestream = new System.IO.FileStream(fileAttachmentPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite);
                         long FileSizeInBytes = filestream.Length;
                         long DataSentInBytes = 0;
                         int progressPercentage = 0;
@@ -390,6 +393,11 @@ namespace iPrint.Common.Net.Http
                     Logger.Error(ex, "DoHttpPost() : Exception occurred");
                     LastStatus.SetStatus(iStatus.Failure);
                 }
+                finally
+                {
+                    // Also on a failed write, so the file isn't left open.
+                    filestream?.Close();
+                }
 
                 break;
             }
@@ -402,7 +410,8 @@ namespace iPrint.Common.Net.Http
         #region Helper Methods
 
         /// <summary>
-        /// For a 401, the challenge type is taken from the upper-cased WWW-Authenticate header.
+        /// For a 401, the challenge type is taken from the upper-cased WWW-Authenticate header, the
+        /// realm from the header as sent.
         /// Basic wins when both Basic and Digest are offered, and Basic is assumed when the header
         /// is missing. For a 301, the Location header is kept for TryAuthOrSecure.
         /// </summary>
@@ -423,10 +432,11 @@ namespace iPrint.Common.Net.Http
 
                     if (wwwAuthHeader.Contains("REALM"))
                     {
-                        // The realm is the text after "REALM=", upper-cased and with quotes
-                        // trimmed. For example, BASIC REALM="PRINTERS" gives PRINTERS.
-                        String[] RealmStrArray = wwwAuthHeader.Substring(wwwAuthHeader.IndexOf("REALM")).Split('=');
-                        String RealmValue = RealmStrArray[1].Trim('\"');
+                        // The realm is the value after "realm=" as the server sent it, up to the
+                        // next parameter and with quotes trimmed. For example,
+                        // Digest realm="Printers", nonce="ab" gives Printers.
+                        String[] RealmStrArray = httpWebResponse.Headers["WWW-AUTHENTICATE"].Substring(wwwAuthHeader.IndexOf("REALM")).Split('=');
+                        String RealmValue = RealmStrArray[1].Split(',')[0].Trim().Trim('\"');
 
                         security.Realm = RealmValue;
                     }

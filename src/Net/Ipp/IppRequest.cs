@@ -142,7 +142,8 @@ namespace iPrint.Common.Net.Ipp
 
                 if (attachment.Length <= 5242880L)
                 {
-                    FileStream fsAttachment = new FileStream(attachmentFilePath, FileMode.Open);
+                    // Read access only, as DoHttpPost opens a larger file.
+                    FileStream fsAttachment = new FileStream(attachmentFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
                     int oldLen = buff.Length;
 
@@ -166,9 +167,15 @@ namespace iPrint.Common.Net.Ipp
             {
                 ippResponse = IPPResponse.ParseResponse(this.httpWebResponse);
 
+                // A reply that could not be read comes back with no attribute groups.
+                if (ippResponse.AttributeGroup == null)
+                {
+                    this.LastStatus.SetStatus(iStatus.Failure);
+                    Logger.Error("IPPRequest:SendRequest(): Request[{0}] got a reply that could not be read", IppOperation.ToString());
+                }
                 // IPP status codes from 0x0300 (768) up are the redirection and error classes.
                 // Lower codes, including informational ones, do not change LastStatus here.
-                if (ippResponse.StatusCode >= 768)
+                else if (ippResponse.StatusCode >= 768)
                 {
                     this.LastStatus.SetStatus(iStatus.IPPError, ippResponse.StatusCode);
                     Logger.Error("IPPRequest:SendRequest(): Request[{0}] failed: {1}", IppOperation.ToString(), this.LastStatus.ToString());

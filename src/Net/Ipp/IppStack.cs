@@ -341,7 +341,7 @@ namespace iPrint.Common.Net.Ipp
             if (returnType.Result == iResult.N_SUCCESS)
             {
                 byte[] resultValue = ippRequest.GetResponse().FindAttributeValue("server-version");
-                String sResultValue = Encoding.UTF8.GetString(resultValue, 0, resultValue.Length);
+                String sResultValue = resultValue != null ? Encoding.UTF8.GetString(resultValue, 0, resultValue.Length) : null;
                 returnType.ReturnObject = sResultValue;
             }
             return returnType;

@@ -2,6 +2,7 @@ using iPrint.Common.Logging;
 using System;
 using System.DirectoryServices.Protocols;
 using System.Net;
+using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
@@ -41,7 +42,7 @@ namespace iPrint.Common.Net.Ldap
                 string escapedUsername = EscapeFilterValue(username);
                 string filter = string.Format("(&(uid={0})(cn={1}))", escapedUsername, escapedUsername);
                 // This search runs before any bind, over the whole subtree from the empty base. If
-                // nothing matches, username1 is null and the bind below uses a null name.
+                // nothing matches, username1 is null and the bind below is refused.
                 username1 = FindFirstDN(user, "", filter);
             }
 
@@ -49,6 +50,10 @@ namespace iPrint.Common.Net.Ldap
 
             try
             {
+                // A null name or an empty password would make the bind anonymous or
+                // unauthenticated, which a server may accept without checking anyone.
+                if (string.IsNullOrEmpty(username1) || string.IsNullOrEmpty(password))
+                    throw new InvalidCredentialException("LdapUtils::GetLdapConnection(): unknown user name or empty password.");
                 user.Bind(networkCredential);
                 if (sessionOptions.SecureSocketLayer)
                 {
@@ -60,6 +65,7 @@ namespace iPrint.Common.Net.Ldap
             catch (Exception ex)
             {
                 Logger.Error(ex, "LDapConnection::GetLdapConnection(): Exception: ");
+                CloseConnection(user);
                 throw ex;
             }
 

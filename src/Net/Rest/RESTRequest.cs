@@ -109,12 +109,10 @@ namespace iPrint.Common.Net.Rest
                 if (responseType != null)
                 {
                     restResponse = RESTResponse.ParseResponse(httpWebResponse, responseType);
-                    // A failed parse leaves LastStatus as it was and returns N_FAILURE.
-                    if (restResponse.LastStatus.Result != iResult.N_FAILURE)
-                    {
-                        LastStatus.SetStatus(restResponse.LastStatus.Status);
-                        result = LastStatus.Result;
-                    }
+                    // The parse's status becomes LastStatus, so a reply that can't be parsed
+                    // ends as JsonParseError.
+                    LastStatus.SetStatus(restResponse.LastStatus.Status);
+                    result = LastStatus.Result;
                 }
                 // Close connection
                 httpWebResponse.Close();

@@ -144,10 +144,10 @@ namespace iPrint.Common.Net.Rest
             if(status.Result == iResult.N_FAILURE && status.Status == iStatus.AuthenticationFailed)
             {
                 Logger.Error("RESTGetPrinterList() : Failed to get the printer list or authentication failed.") ;
-                // ProcessResponse's result replaces Result while Status keeps
-                // AuthenticationFailed, so a successful retry ends with success and a stale status
-                // value.
-                status.Result = restRequest.ProcessResponse(typeof(RESTPrinterV2Dto[]));
+                // A new request goes with the security the challenge left behind (Basic over
+                // SSL); its status is the result.
+                restRequest = new RESTRequest( _context, ippUri, ref httpSecurity);
+                status = await restRequest.ExecuteRequest(typeof(RESTPrinterV2Dto[]));
             }
             if (status.Result == iResult.N_SUCCESS) // If the overall operation succeeded
             {

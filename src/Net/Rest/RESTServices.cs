@@ -150,13 +150,13 @@ namespace iPrint.Common.Net.Rest
 
             iReturnStatus returnStatus = await restRequest.ExecuteRequest(typeof(RESTPrinterV2Dto[]));
 
-            // On an authentication failure, the body is still handed to ProcessResponse and its
-            // result replaces Result. If that reports success, the list is filled below while
-            // Status stays AuthenticationFailed.
+            // On an authentication failure the request is made once more, with the security the
+            // challenge left behind (Basic over SSL), and its status is the result.
             if(returnStatus.Result == iResult.N_FAILURE && returnStatus.Status == iStatus.AuthenticationFailed)
             {
                 Logger.Error("RESTGetPrinterList() : Failed to get the printer list or authentication failed.");
-                returnStatus.Result = restRequest.ProcessResponse(typeof(RESTPrinterV2Dto[]));
+                restRequest = new RESTRequest(_context, ippUri, ref security);
+                returnStatus = await restRequest.ExecuteRequest(typeof(RESTPrinterV2Dto[]));
             }
 
             if (returnStatus.Result == iResult.N_SUCCESS)

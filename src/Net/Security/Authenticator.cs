@@ -40,8 +40,14 @@ namespace iPrint.Common.Net.Security {
 
             // Check if cached credential is present from login 
             if (IsCredentialExists(CredentialSource.LoginRequest)) {
-                if (!currentCredential.IsValid)
-                    return iResult.N_SUCCESS;
+                // A login credential with neither password nor token can't build the header that
+                // a Basic or Digest challenge asks for; with no challenge the request goes without.
+                if (!currentCredential.IsValid) {
+                    if (security.AuthChallengeType == HTTPAuthChallengeEnum.AUTH_CHALLENGE_NONE)
+                        return iResult.N_SUCCESS;
+                    Status = iStatus.AuthenticationFailed;
+                    return iResult.N_FAILURE;
+                }
 
                 // With no challenge yet, Basic is sent up front using the login credential.
                 if (security.AuthChallengeType == HTTPAuthChallengeEnum.AUTH_CHALLENGE_NONE) {

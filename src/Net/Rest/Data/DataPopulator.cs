@@ -67,7 +67,9 @@ namespace iPrint.Common.Net.Rest.Data
             }
             catch (Exception ex)
             {
+                // The printers after the one that failed are missing, so the list is incomplete.
                 Logger.Error(ex, "RestPopulatePrinterList() : Exception occured");
+                return iResult.N_FAILURE;
             }
 
             return iResult.N_SUCCESS;

@@ -37,7 +37,7 @@ namespace iPrint.Common.Net.Rest.Data
 
         /// <summary>
         /// Any exception stops the loop and is logged; printers added so far stay in the list and
-        /// the method still returns success.
+        /// the method returns failure.
         /// </summary>
         internal static iResult RestPopulatePrinterList(RESTPrinterV2Dto[] restDtoPrinterList, List<IPPPrinter> printerList )
         {
@@ -60,6 +60,7 @@ namespace iPrint.Common.Net.Rest.Data
             catch (System.Exception exp) 
             { 
                 Logger.Error(exp, "RestPopulatePrinterList() : Exception occured");
+                return iResult.N_FAILURE;
             }
             return iResult.N_SUCCESS;
         }
