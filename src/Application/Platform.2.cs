@@ -43,7 +43,7 @@ namespace iPrint.Common.Application
         }
 
         private PlatformOSType _osType;
-        private bool _trminalServiceEnabled;
+        private bool _terminalServiceEnabled;
 
         public static Platform Instance
         {

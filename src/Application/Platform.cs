@@ -11,7 +11,7 @@ namespace iPrint.Common.Application
         /// <summary>
         /// Feature not supported in this release.
         /// </summary>
-        private bool _trminalServiceEnabled;
+        private bool _terminalServiceEnabled;
         private static Platform _instance;
 
         public PlatformOSType OSType => _osType;
@@ -39,12 +39,12 @@ namespace iPrint.Common.Application
             // Without a compatibility manifest, .NET Framework reports 6.2 on Windows 8.1, 10 and
             // 11, so all of them are grouped with Windows 8.
             OperatingSystem osName = Environment.OSVersion;
-            int mayor = osName.Version.Major;
+            int major = osName.Version.Major;
             int minor = osName.Version.Minor;
 
             // Older versions, such as 6.1, stay OS_TYPE_UNKNOWN. Get then returns null, so OSType
             // is null.
-            if((mayor == 6 && minor >= 2) || mayor > 6) //windows 8/8.1/10/11
+            if((major == 6 && minor >= 2) || major > 6) //windows 8/8.1/10/11
             {
                 if (Environment.Is64BitOperatingSystem)
                 {

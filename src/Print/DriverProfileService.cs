@@ -147,7 +147,7 @@ namespace iPrint.Common.Print {
                 WireProtocolType = HTTPSecurityWireProtocolEnum.SECURITY_WIRE_PROTOCOL_SSL,
                 AuthChallengeType = HTTPAuthChallengeEnum.AUTH_CHALLENGE_BASIC
             };
-            string encoded_name = System.Uri.EscapeUriString(profile_info.ResourceURI);
+            string encodedUri = System.Uri.EscapeUriString(profile_info.ResourceURI);
             // Milliseconds are truncated to whole seconds, e.g. 1700000000123 ms gives 1700000000
             // s. The value is later cast to uint and sent as four big-endian bytes, so it must fit
             // in 32 bits.
@@ -163,7 +163,7 @@ namespace iPrint.Common.Print {
                     new IPPParameter(ValueTag.URI, Name.SERVICE_URI, psmServiceUri),
                     new IPPParameter(ValueTag.KEYWORD, Name.OPERATION_NAME, "create-profile"),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, Name.PROFILE_NAME, profileName),
-                    new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-uri", encoded_name),
+                    new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-uri", encodedUri),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-platform-os", profile_info.ResourceOS.OS_Name),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-cpu", profile_info.ResourceOS.CPUArch),
                     new IPPParameter(DelimiterTag.PRINTER_ATTRIBUTES_TAG),
@@ -191,7 +191,7 @@ namespace iPrint.Common.Print {
                 WireProtocolType = HTTPSecurityWireProtocolEnum.SECURITY_WIRE_PROTOCOL_SSL,
                 AuthChallengeType = HTTPAuthChallengeEnum.AUTH_CHALLENGE_BASIC
             };
-            string encoded_name = System.Uri.EscapeUriString(profile_info.ResourceURI);
+            string encodedUri = System.Uri.EscapeUriString(profile_info.ResourceURI);
             long time = PrintUtils.CurrentUnixTimeMilliseconds() / (1000);
 
             // Unlike create, this request sends no profile-keyname, so the key name stored on the
@@ -203,7 +203,7 @@ namespace iPrint.Common.Print {
                     new IPPParameter(ValueTag.URI, Name.SERVICE_URI, psmServiceUri),
                     new IPPParameter(ValueTag.KEYWORD, Name.OPERATION_NAME, "modify-profile"),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, Name.PROFILE_NAME, profileName),
-                    new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-uri", encoded_name),
+                    new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-uri", encodedUri),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-platform-os", profile_info.ResourceOS.OS_Name),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-cpu", profile_info.ResourceOS.CPUArch),
                     new IPPParameter(DelimiterTag.PRINTER_ATTRIBUTES_TAG),
@@ -230,7 +230,7 @@ namespace iPrint.Common.Print {
                 WireProtocolType = HTTPSecurityWireProtocolEnum.SECURITY_WIRE_PROTOCOL_SSL,
                 AuthChallengeType = HTTPAuthChallengeEnum.AUTH_CHALLENGE_BASIC
             };
-            string encoded_name = System.Uri.EscapeUriString(driverProfile.ResourceURI);
+            string encodedUri = System.Uri.EscapeUriString(driverProfile.ResourceURI);
             // Removal sends only the identifying attributes and no printer attributes or data
             // body; the profile is matched by name, escaped URI, OS name and CPU.
             var parameters = new System.Collections.Generic.List<IPPParameter>() {
@@ -240,7 +240,7 @@ namespace iPrint.Common.Print {
                     new IPPParameter(ValueTag.URI, Name.SERVICE_URI, psmServiceUri),
                     new IPPParameter(ValueTag.KEYWORD, Name.OPERATION_NAME, "remove-profile"),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, Name.PROFILE_NAME, driverProfile.ProfileName),
-                    new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-uri", encoded_name),
+                    new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-uri", encodedUri),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-platform-os", driverProfile.ResourceOS.OS_Name),
                     new IPPParameter(ValueTag.NAME_WITHOUT_LANGUAGE, "driver-profile-cpu", driverProfile.ResourceOS.CPUArch),
                 };

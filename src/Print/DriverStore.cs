@@ -123,11 +123,11 @@ namespace iPrint.Common.Print
 
         public async Task<Net.iReturnStatus> UploadPrinterResource(Application.OSTypeId osTypeId, UploadResourceInfo resourceInfo, string resourceFilePath)
         {
-            IPPIDSRepository resource = getRepository(osTypeId);
+            IPPIDSRepository repository = getRepository(osTypeId);
             // This overwrites whatever compression the caller set on resourceInfo. Every upload is
             // sent as deflate, and the caller's object keeps that value afterwards.
             resourceInfo.CompressionType = "deflate"; // Always Deflate;
-            Net.iReturnStatus status = await resource.AddResource(resourceInfo, resourceFilePath);
+            Net.iReturnStatus status = await repository.AddResource(resourceInfo, resourceFilePath);
             if (status.IsSuccess)
             {
                 Logging.Logger.Info("UploadPrinterResource() : Uploaded printer driver successfully.");
@@ -142,9 +142,9 @@ namespace iPrint.Common.Print
         // Delete printer driver from DriverStore
         public async Task<Net.iReturnStatus> DeletePrinterDriver(Application.OSTypeId osTypeId, PrinterDriverInfo driver_info)
         {
-            IPPIDSRepository resource = getRepository(osTypeId);
+            IPPIDSRepository repository = getRepository(osTypeId);
             string resourceUri = driver_info.ResourceURI;
-            Net.iReturnStatus status = await resource.DeleteResource(resourceUri, null);
+            Net.iReturnStatus status = await repository.DeleteResource(resourceUri, null);
             if (status.IsSuccess)
             {
                 Logging.Logger.Info("DeletePrinterDriver() : Deleted printer driver successfully.");
@@ -159,7 +159,7 @@ namespace iPrint.Common.Print
         // Delete Mac Driver Package from DriverStore
         public async Task<Net.iReturnStatus> DeleteMacDriverPackage(Application.OSTypeId osTypeId, PrinterDriverInfo driver_package, List<PrinterDriverInfo> associatedDrivers)
         {
-            IPPIDSRepository resource = getRepository(osTypeId);
+            IPPIDSRepository repository = getRepository(osTypeId);
             string resourceUri = driver_package.ResourceURI;
 
             List<Net.Ipp.IPPParameter> additionalParameters = new List<Net.Ipp.IPPParameter>();
@@ -196,7 +196,7 @@ namespace iPrint.Common.Print
             // DeleteResource inserts these parameters after resource-uri and before the
             // end-of-attributes tag.
             Net.iReturnStatus status =
-                await resource.DeleteResource(resourceUri, additionalParameters);
+                await repository.DeleteResource(resourceUri, additionalParameters);
             if (status.IsSuccess)
             {
                 Logging.Logger.Info("DeleteMacDriverPackage() : Deleted Mac Driver Package successfully.");
@@ -211,14 +211,14 @@ namespace iPrint.Common.Print
         // Associate a Mac PPD file with respect to a PDE file
         public async Task<Net.iReturnStatus> AssociateMacPPDToPDE(Application.OSTypeId osTypeId, PrinterDriverInfo macPPD, PrinterDriverInfo macPDE)
         {
-            IPPIDSRepository resource = getRepository(osTypeId);
+            IPPIDSRepository repository = getRepository(osTypeId);
             string resourceUri = macPPD.ResourceURI;
             // A null PDE is sent as a single space. This is the same marker DeleteMacDriverPackage
             // checks to skip the PPD association.
             string pdeAssociated = (macPDE != null) ? macPDE.DriverName : " ";
 
             Net.iReturnStatus status =
-                await resource.AssociateMacPPDToPDE(resourceUri, pdeAssociated);
+                await repository.AssociateMacPPDToPDE(resourceUri, pdeAssociated);
 
             if (status.IsSuccess)
             {

@@ -63,10 +63,10 @@ namespace iPrint.Common.Print
                 {
                     Logging.Logger.Debug("PrintManager::Get(): psmServiceConfig is null.Fetching values.");
                     String ippServiceUri = String.Format("https://{0}/ipp", psmInfo.PsmHostAddress);
-                    iReturnStatus status1 = IPPObject.Communicator.IPPGetServiceConfig(ippServiceUri, context.GetUserProfile(), psmInfo.PsmName);
-                    if ((status1.Result == iResult.N_SUCCESS))
+                    iReturnStatus status = IPPObject.Communicator.IPPGetServiceConfig(ippServiceUri, context.GetUserProfile(), psmInfo.PsmName);
+                    if ((status.Result == iResult.N_SUCCESS))
                     {
-                        psmServiceConfig = status1.ReturnObject as PrintServiceConfig;
+                        psmServiceConfig = status.ReturnObject as PrintServiceConfig;
                         Logging.Logger.Info("PrintManager::Get(): psmServiceConfig.DSObjectName: {0} ", psmServiceConfig.DSObjectName);
                     }
                     else {
@@ -146,18 +146,18 @@ namespace iPrint.Common.Print
         {
             List<IPPParameter> reqParams = new List<IPPParameter>();
             reqParams.Add(new IPPParameter(ValueTag.KEYWORD, null, "printer-driver-store"));
-            iReturnStatus status1 = AsyncHelpers.RunSync<iReturnStatus>(() => GetPrinterAttributes(_hiddenPA_URI, reqParams));
-            if (status1.Result == iResult.N_SUCCESS)
+            iReturnStatus status = AsyncHelpers.RunSync<iReturnStatus>(() => GetPrinterAttributes(_hiddenPA_URI, reqParams));
+            if (status.Result == iResult.N_SUCCESS)
             {
                 Common.Logging.Logger.Debug("PrintManager :: Initialize() : GPA is successful");
                 // ReturnObject is only the printer attribute group when one was returned; with
                 // none there is nothing to read, and the fallback below applies.
-                foreach (Net.Ipp.Attribute attributerIter in status1.ReturnObject as List<Net.Ipp.Attribute> ?? new List<Net.Ipp.Attribute>())
+                foreach (Net.Ipp.Attribute attributeIter in status.ReturnObject as List<Net.Ipp.Attribute> ?? new List<Net.Ipp.Attribute>())
                 {
-                    Common.Logging.Logger.Debug("PrintManager :: Initialize() : attributerIter.name : {0}", attributerIter.name);
-                    if (attributerIter.name.Equals("printer-driver-store"))
+                    Common.Logging.Logger.Debug("PrintManager :: Initialize() : attributeIter.name : {0}", attributeIter.name);
+                    if (attributeIter.name.Equals("printer-driver-store"))
                     {
-                        _idsObjectName = attributerIter.First.GetString();
+                        _idsObjectName = attributeIter.First.GetString();
                         Common.Logging.Logger.Debug("PrintManager :: Initialize() : _idsObjectName : {0}", _idsObjectName);
                     }
                 }

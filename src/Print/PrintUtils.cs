@@ -37,10 +37,10 @@ namespace iPrint.Common.Print
             }
             if (-1 == index)
             {
-                int index1 = typed.IndexOf("=");
-                if (index1 != -1)
+                int equalsIndex = typed.IndexOf("=");
+                if (equalsIndex != -1)
                 {
-                    return typed.Substring(index1 + 1);
+                    return typed.Substring(equalsIndex + 1);
                 }
                 return typed;
             } 

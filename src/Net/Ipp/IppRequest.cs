@@ -24,7 +24,7 @@ namespace iPrint.Common.Net.Ipp
         private IPPOperation IppOperation;
         private short Version;
         private short OperationID;
-        private uint RequesID;
+        private uint RequestID;
         private List<AttributeSet> AttributeGroup;
         private byte[] documentData;
         private IPPResponse ippResponse;
@@ -70,7 +70,7 @@ namespace iPrint.Common.Net.Ipp
             ippr.IppOperation = operation;
             ippr.Version = (short)version;
             ippr.OperationID = (short)operation;
-            ippr.RequesID = GetRequestID();
+            ippr.RequestID = GetRequestID();
 
             List<AttributeSet> AttributeGroup = new List<AttributeSet>();
             AttributeSet currentAttributeSet = null;
@@ -215,7 +215,7 @@ namespace iPrint.Common.Net.Ipp
                     // and a 4-byte request id.
                     headerwriter.Write(Utils.ConvertToBigEndian(this.Version)); // write version
                     headerwriter.Write(Utils.ConvertToBigEndian(this.OperationID)); // write operation id
-                    headerwriter.Write(Utils.ConvertToBigEndian(this.RequesID));	// write request id
+                    headerwriter.Write(Utils.ConvertToBigEndian(this.RequestID));	// write request id
 
                     // For each attribute in the attribute map add it into the buffer
                     foreach (AttributeSet aset in this.AttributeGroup)

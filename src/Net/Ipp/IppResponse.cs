@@ -13,14 +13,14 @@ namespace iPrint.Common.Net.Ipp
         private short Version;
         private short _statusCode;
         internal short StatusCode { get { return _statusCode; } }
-        private uint RequesID;
+        private uint RequestID;
 
         internal List<AttributeSet> AttributeGroup;
 
         internal string AttachmentDataDir;
         internal string AttachmentDataFile;
 
-        internal static IPPResponse Desserialize(HttpWebResponse httpWebResponse)
+        internal static IPPResponse Deserialize(HttpWebResponse httpWebResponse)
         {
             IPPResponse ippResponse = new IPPResponse();
             try
@@ -29,7 +29,7 @@ namespace iPrint.Common.Net.Ipp
                 {
                     ippResponse.Version = binReader.ReadInt16();
                     ippResponse._statusCode = binReader.ReadInt16();
-                    ippResponse.RequesID = (uint)binReader.ReadInt32();
+                    ippResponse.RequestID = (uint)binReader.ReadInt32();
                     ippResponse.AttributeGroup = new List<AttributeSet>();
                     AttributeSet attributeSet = null;
                     Attribute attribute = null;
@@ -99,7 +99,7 @@ namespace iPrint.Common.Net.Ipp
                 {
                     Version = ippResponse.Version,
                     _statusCode = ippResponse._statusCode,
-                    RequesID = ippResponse.RequesID,
+                    RequestID = ippResponse.RequestID,
                     AttributeGroup = null
                 };
             }
@@ -299,7 +299,7 @@ namespace iPrint.Common.Net.Ipp
 
         public static IPPResponse ParseResponse(HttpWebResponse httpWebResponse)
         {
-            IPPResponse ippResponse = Desserialize(httpWebResponse);
+            IPPResponse ippResponse = Deserialize(httpWebResponse);
             return ippResponse;
         }
 

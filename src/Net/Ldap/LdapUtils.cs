@@ -19,21 +19,21 @@ namespace iPrint.Common.Net.Ldap
             // This setting is process-wide and applies to every later HttpWebRequest, not only to
             // this connection.
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12;
-            LdapConnection user = new LdapConnection(hostAddress + ":636");
-            LdapSessionOptions sessionOptions = user.SessionOptions;
+            LdapConnection connection = new LdapConnection(hostAddress + ":636");
+            LdapSessionOptions sessionOptions = connection.SessionOptions;
             sessionOptions.ProtocolVersion = 3;
             sessionOptions.SecureSocketLayer = true;
             // The server certificate is accepted only when X509Certificate2.Verify passes its
             // chain checks.
             sessionOptions.VerifyServerCertificate += (LdapConnection l, X509Certificate c) => new X509Certificate2(c).Verify();
-            user.AuthType = AuthType.Basic;
-            string username1 = null;
+            connection.AuthType = AuthType.Basic;
+            string userDN = null;
 
             // A name that already starts with "cn=", in any case, is treated as a DN and used as
             // is. Any other name is looked up first.
             if (username.ToLower().StartsWith("cn="))
             {
-                username1 = username;
+                userDN = username;
             }
             else
             {
@@ -42,30 +42,30 @@ namespace iPrint.Common.Net.Ldap
                 string escapedUsername = EscapeFilterValue(username);
                 string filter = string.Format("(&(uid={0})(cn={1}))", escapedUsername, escapedUsername);
                 // This search runs before any bind, over the whole subtree from the empty base. If
-                // nothing matches, username1 is null and the bind below is refused.
-                username1 = FindFirstDN(user, "", filter);
+                // nothing matches, userDN is null and the bind below is refused.
+                userDN = FindFirstDN(connection, "", filter);
             }
 
-            NetworkCredential networkCredential = new NetworkCredential(username1, password);
+            NetworkCredential networkCredential = new NetworkCredential(userDN, password);
 
             try
             {
                 // A null name or an empty password would make the bind anonymous or
                 // unauthenticated, which a server may accept without checking anyone.
-                if (string.IsNullOrEmpty(username1) || string.IsNullOrEmpty(password))
+                if (string.IsNullOrEmpty(userDN) || string.IsNullOrEmpty(password))
                     throw new InvalidCredentialException("LdapUtils::GetLdapConnection(): unknown user name or empty password.");
-                user.Bind(networkCredential);
+                connection.Bind(networkCredential);
                 if (sessionOptions.SecureSocketLayer)
                 {
                     Logger.Debug("SSL for encryption is enabled - SSL information:");
                 }
 
-                return user;
+                return connection;
             }
             catch (Exception ex)
             {
                 Logger.Error(ex, "LDapConnection::GetLdapConnection(): Exception: ");
-                CloseConnection(user);
+                CloseConnection(connection);
                 throw ex;
             }
 

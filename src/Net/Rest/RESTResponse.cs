@@ -55,9 +55,9 @@ namespace iPrint.Common.Net.Rest
                     }
                 }
             }
-            catch (System.Runtime.Serialization.SerializationException serializationictEx)
+            catch (System.Runtime.Serialization.SerializationException serializationEx)
             {
-                Logging.Logger.Error(serializationictEx,"JsonParse() : Serialization exception occured");
+                Logging.Logger.Error(serializationEx,"JsonParse() : Serialization exception occured");
                 LastStatus.SetStatus(iStatus.JsonParseError);
             }
             catch (Exception exJsonParse)

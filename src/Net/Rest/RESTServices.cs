@@ -39,8 +39,7 @@ namespace iPrint.Common.Net.Rest
 
             RESTRequest restRequest = new RESTRequest(null, ippUri, ref security);
 
-            iReturnStatus iStatus = await restRequest.ExecuteRequest(null);
-            return iStatus;
+            return await restRequest.ExecuteRequest(null);
         }
 
         /// <summary>
@@ -263,9 +262,9 @@ namespace iPrint.Common.Net.Rest
 
             RESTRequest restRequest = new RESTRequest(_context, ippUri, ref security);
 
-            iReturnStatus iStatus = await restRequest.ExecuteRequest(typeof(T));
+            iReturnStatus returnStatus = await restRequest.ExecuteRequest(typeof(T));
 
-            if(iStatus.Result == iResult.N_SUCCESS)
+            if(returnStatus.Result == iResult.N_SUCCESS)
             {
                 Logger.Debug("REST::Execute() : REST EXECUTE SUCCESS.");
 
@@ -279,7 +278,7 @@ namespace iPrint.Common.Net.Rest
                 Logger.Error("REST::Execute() : REST EXECUTE FAILED.");
             }
 
-            return iStatus;
+            return returnStatus;
         }
 
         /// <summary>
@@ -299,9 +298,9 @@ namespace iPrint.Common.Net.Rest
 
             RESTRequest restRequest = new RESTRequest(_context, ippUri, ref security);
 
-            iReturnStatus iStatus = await restRequest.SendRequest(requestDto, typeof(T));
+            iReturnStatus returnStatus = await restRequest.SendRequest(requestDto, typeof(T));
 
-            if (iStatus.Result == iResult.N_SUCCESS)
+            if (returnStatus.Result == iResult.N_SUCCESS)
             {
                 Logger.Debug("REST::Request() : REST REQUEST SUCCESS.");
 
@@ -315,7 +314,7 @@ namespace iPrint.Common.Net.Rest
                 Logger.Error("REST::Request() : REST REQUEST FAILED.");
             }
 
-            return iStatus;
+            return returnStatus;
         }
     }
 }

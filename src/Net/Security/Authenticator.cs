@@ -97,7 +97,7 @@ namespace iPrint.Common.Net.Security {
             return "";
         }
 
-        private iResult GetCredentialFromUI(ref Credential tmpCredendial) {
+        private iResult GetCredentialFromUI(ref Credential tmpCredential) {
             // After a failed attempt with a prompted credential, the user is asked whether to
             // retry. Any answer but Yes gives UserCancelled and failure.
             if (Status == iStatus.AuthenticationFailed && IsCredentialExists(CredentialSource.UIPrompt)) {
@@ -106,7 +106,7 @@ namespace iPrint.Common.Net.Security {
                     return iResult.N_FAILURE;
                 }
             }
-            tmpCredendial.Source = CredentialSource.UIPrompt;
+            tmpCredential.Source = CredentialSource.UIPrompt;
             return iResult.N_SUCCESS;
         }
     }
