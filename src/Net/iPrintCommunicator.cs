@@ -206,59 +206,50 @@ namespace iPrint.Common.Net
         public async Task<iReturnStatus> IPPGetPrinterStatus(IPPPrinter printer)
         {
             // The only difference from IPPGetPrinterBasicStatus is the true flag.
-            iReturnStatus result = await this.ipp_stack.IPPGetPrinterStatus(printer, true);
-            return result;
+            return await this.ipp_stack.IPPGetPrinterStatus(printer, true);
         }
 
         public async Task<iReturnStatus> IPPGetPrinterBasicStatus(IPPPrinter printer)
         {
-            iReturnStatus result = await this.ipp_stack.IPPGetPrinterStatus(printer, false);
-            return result;
+            return await this.ipp_stack.IPPGetPrinterStatus(printer, false);
         }
 
         public async Task<iReturnStatus> IPPGetPrinterStatusAsync(IPPPrinter printer)
         {
             // Makes the same call as IPPGetPrinterStatus.
-            iReturnStatus result = await this.ipp_stack.IPPGetPrinterStatus(printer, true);
-            return result;
+            return await this.ipp_stack.IPPGetPrinterStatus(printer, true);
         }
 
         public async Task<iReturnStatus> PrintToPrinter(IPPPrinter printer, IPPPrintJob printJob)
         {
-            iReturnStatus result = await this.ipp_stack.IPPPrintJob(printer, printJob);
-            return result;
+            return await this.ipp_stack.IPPPrintJob(printer, printJob);
         }
 
         public iReturnStatus DownloadDriverFile(IPPPrinter printer)
         {
             // Synchronous wrapper that blocks the caller until the download task completes.
-            iReturnStatus result = AsyncHelpers.RunSync((() => this.ipp_stack.IPPDownloadDriverFile(printer)));
-            return result;
+            return AsyncHelpers.RunSync(() => this.ipp_stack.IPPDownloadDriverFile(printer));
         }
 
         public async Task<iReturnStatus> IPPQueryService(string ippServiceUri, UserProfile userProfile)
         {
-            iReturnStatus result = await this.ipp_stack.IPPQueryService(ippServiceUri, userProfile);
-            return result;
+            return await this.ipp_stack.IPPQueryService(ippServiceUri, userProfile);
         }
 
         public async Task<iReturnStatus> IPPGetServiceConfigAsync(string ippServiceUri, UserProfile userProfile, string objectName)
         {
-            iReturnStatus result = await this.ipp_stack.IPPGetServiceConfig(ippServiceUri, userProfile, objectName);
-            return result;
+            return await this.ipp_stack.IPPGetServiceConfig(ippServiceUri, userProfile, objectName);
         }
 
         public iReturnStatus IPPGetServiceConfig(string ippServiceUri, UserProfile userProfile, string objectName)
         {
             // Blocking counterpart of IPPGetServiceConfigAsync.
-            iReturnStatus result = AsyncHelpers.RunSync(()=>this.ipp_stack.IPPGetServiceConfig(ippServiceUri, userProfile, objectName));
-            return result;
+            return AsyncHelpers.RunSync(()=>this.ipp_stack.IPPGetServiceConfig(ippServiceUri, userProfile, objectName));
         }
 
         public async Task<iReturnStatus> IPPGetPrinterList(string hostAddressOrName, List<IPPPrinter> printerList)
         {
-            iReturnStatus result = await this.ipp_stack.IppGetPrinterList(hostAddressOrName, printerList);
-            return result;
+            return await this.ipp_stack.IppGetPrinterList(hostAddressOrName, printerList);
         }
         #endregion
     }

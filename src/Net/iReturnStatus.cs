@@ -78,7 +78,7 @@ namespace iPrint.Common.Net
                     // ServiceUnavailable, and Result stays N_FAILURE.
                     IppStatusCode = (IppStatusCode)errorCode;
                     // Need special error handling for these errors
-                    if ((Ipp.IppStatusCode)IppStatusCode == IppStatusCode.STATUS_SRVR_SERVICE_UNAVAILABLE)
+                    if (IppStatusCode == IppStatusCode.STATUS_SRVR_SERVICE_UNAVAILABLE)
                         Status = iStatus.ServiceUnavailable;
                 }
 

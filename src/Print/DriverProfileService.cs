@@ -135,9 +135,7 @@ namespace iPrint.Common.Print {
         /// manager's URI.
         /// </summary>
         public async Task<iReturnStatus> CreateProfile(string profileName, DriverProfileId profile_info, byte[] data) {
-            var psmServiceUri = this.PsmServiceUri;
-
-            return await this.CreateProfile(psmServiceUri, profileName, profile_info, data);
+            return await this.CreateProfile(this.PsmServiceUri, profileName, profile_info, data);
         }
         public async Task<iReturnStatus> CreateProfile(string psmServiceUri, string profileName, DriverProfileId profile_info, byte[] data) {
 

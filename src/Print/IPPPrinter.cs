@@ -117,9 +117,8 @@ namespace iPrint.Common.Print
         public IPPPrinter(String sUri, String printer_name = null)
             : base(sUri, printer_name)
         {
-            IppUri tmpUri = new IppUri(sUri);
             netInfo = new PrinterNetInfo();
-            netInfo.ippUri = tmpUri;
+            netInfo.ippUri = new IppUri(sUri);
 
             this.ErrorStatus = iStatus.Success;
         }

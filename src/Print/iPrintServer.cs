@@ -619,9 +619,7 @@ namespace iPrint.Common.Print
                 IppUri ippUri = new IppUri(string.Format(
                     "https://{0}/iprintauth/ldap-admin/auth",
                     hostAddressOrName));
-                HttpSecurity httpSecurity = null;
-
-                httpSecurity = new HttpSecurity();
+                HttpSecurity httpSecurity = new HttpSecurity();
 
                 // Wire protocol and challenge type are set only for a secure URI; otherwise
                 // HttpSecurity keeps its own defaults.

@@ -25,8 +25,7 @@ namespace iPrint.Common.Net.Http
         public static SimpleHttpRequest Create(iPrintContext context, string strUri)
         {
             IppUri ippUri = new IppUri(strUri);
-            HttpSecurity security = null;
-            security = new HttpSecurity();
+            HttpSecurity security = new HttpSecurity();
             if (ippUri.Secure)
             {
                 security.WireProtocolType = HTTPSecurityWireProtocolEnum.SECURITY_WIRE_PROTOCOL_SSL;

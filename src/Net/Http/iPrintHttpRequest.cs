@@ -108,7 +108,7 @@ namespace iPrint.Common.Net.Http
                 reqUri.Secure = true;
             }
 
-            httpWebRequest = (HttpWebRequest)WebRequest.CreateHttp(reqUri.HttpUri);
+            httpWebRequest = WebRequest.CreateHttp(reqUri.HttpUri);
 
             if (Globals.config.UseProxy)
             {
@@ -333,7 +333,7 @@ namespace iPrint.Common.Net.Http
                             // The percentage counts file bytes only; the header buffer is
                             // excluded. For example, 8192 of 10000 bytes gives 81. An empty file
                             // leaves the loop on the first read, before this division runs.
-                            progressPercentage = (int)(((double)DataSentInBytes / ((double)FileSizeInBytes * 1.0d)) * 100.0d);
+                            progressPercentage = (int)((double)DataSentInBytes / FileSizeInBytes * 100.0d);
                             // The callback fires only when the integer percentage rises, so there
                             // are at most about 100 calls.
                             if (progressPercentage > lastProgressPercent)

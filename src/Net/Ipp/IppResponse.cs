@@ -111,8 +111,7 @@ namespace iPrint.Common.Net.Ipp
             {
                 foreach (Attribute attribute in attributeSet.attributes)
                 {
-                    string attrName = attribute.name;
-                    switch (attrName)
+                    switch (attribute.name)
                     {
                         case "printer-state":
                             printer.netInfo._printerState = attribute.First.GetInt16();
@@ -299,8 +298,7 @@ namespace iPrint.Common.Net.Ipp
 
         public static IPPResponse ParseResponse(HttpWebResponse httpWebResponse)
         {
-            IPPResponse ippResponse = Deserialize(httpWebResponse);
-            return ippResponse;
+            return Deserialize(httpWebResponse);
         }
 
         public byte[] FindAttributeValue(string attributeName)

@@ -147,8 +147,7 @@ namespace iPrint.Common.Net.Ipp
                 }
                 if (!printer.netInfo.ippUri.ippUri.Equals(printer.netInfo._sPrinterUri))
                 {
-                    IppUri sPrintUri = new IppUri(printer.netInfo._sPrinterUri);
-                    printer.netInfo.ippUri = sPrintUri;
+                    printer.netInfo.ippUri = new IppUri(printer.netInfo._sPrinterUri);
                     printer.RefreshStatus();
                 }
             }
@@ -341,8 +340,7 @@ namespace iPrint.Common.Net.Ipp
             if (returnType.Result == iResult.N_SUCCESS)
             {
                 byte[] resultValue = ippRequest.GetResponse().FindAttributeValue("server-version");
-                String sResultValue = resultValue != null ? Encoding.UTF8.GetString(resultValue, 0, resultValue.Length) : null;
-                returnType.ReturnObject = sResultValue;
+                returnType.ReturnObject = resultValue != null ? Encoding.UTF8.GetString(resultValue, 0, resultValue.Length) : null;
             }
             return returnType;
         }
@@ -352,8 +350,7 @@ namespace iPrint.Common.Net.Ipp
        */
         public async Task<iReturnStatus> IPPQueryService(String ippServiceUri, UserProfile userProfile)
         {
-            String ids_Uri = ippServiceUri;
-            IppUri printUri = new IppUri(ids_Uri);
+            IppUri printUri = new IppUri(ippServiceUri);
             printUri.Secure = true;
 
             HttpSecurity security = new HttpSecurity();
@@ -365,7 +362,7 @@ namespace iPrint.Common.Net.Ipp
                 new IPPParameter(DelimiterTag.OPERATION_ATTRIBUTES_TAG),
                 new IPPParameter(ValueTag.CHARSET, "attributes-charset", _context.CharSet),
                 new IPPParameter(ValueTag.NATURAL_LANG, "attributes-natural-language", _context.NaturalLanguage),
-                new IPPParameter(ValueTag.URI, "service-uri", ids_Uri),
+                new IPPParameter(ValueTag.URI, "service-uri", ippServiceUri),
                 new IPPParameter(ValueTag.KEYWORD, "operation-name", "query-service")
             };
             parameters.Add(new IPPParameter(DelimiterTag.END_OF_ATTRIBUTES_TAG));
@@ -400,9 +397,8 @@ namespace iPrint.Common.Net.Ipp
 
         internal async Task<iReturnStatus> IPPGetServiceConfig(String ippServiceUri, UserProfile userProfile, String dsObjectName)
         {
-            String ids_Uri = ippServiceUri;
-            Logger.Debug("IPPGetServiceConfig() : ids-uri : {0}", ids_Uri);
-            IppUri printUri = new IppUri(ids_Uri);
+            Logger.Debug("IPPGetServiceConfig() : ids-uri : {0}", ippServiceUri);
+            IppUri printUri = new IppUri(ippServiceUri);
             printUri.Secure = true;
 
             Logger.Debug("IPPGetServiceConfig() : dsObjectName : {0}", dsObjectName);
@@ -416,7 +412,7 @@ namespace iPrint.Common.Net.Ipp
                 new IPPParameter(DelimiterTag.OPERATION_ATTRIBUTES_TAG),
                 new IPPParameter(ValueTag.CHARSET, "attributes-charset", _context.CharSet),
                 new IPPParameter(ValueTag.NATURAL_LANG, "attributes-natural-language", _context.NaturalLanguage),
-                new IPPParameter(ValueTag.URI, "ids-uri", ids_Uri),
+                new IPPParameter(ValueTag.URI, "ids-uri", ippServiceUri),
                 new IPPParameter(ValueTag.NAME_WITHOUT_LANG, "ds-object-name", dsObjectName),
                 new IPPParameter(ValueTag.KEYWORD, "operation-name", "get-service-configuration")
             };
