@@ -175,7 +175,7 @@ namespace iPrint.Common.Net.Ipp
                 }
                 // IPP status codes from 0x0300 (768) up are the redirection and error classes.
                 // Lower codes, including informational ones, do not change LastStatus here.
-                else if (ippResponse.StatusCode >= 768)
+                else if (ippResponse.StatusCode >= (short)IppStatusCode.REDIR_OTHER_SITE)
                 {
                     this.LastStatus.SetStatus(iStatus.IPPError, ippResponse.StatusCode);
                     Logger.Error("IPPRequest:SendRequest(): Request[{0}] failed: {1}", IppOperation.ToString(), this.LastStatus.ToString());
@@ -225,7 +225,7 @@ namespace iPrint.Common.Net.Ipp
 
                     // The end-of-attributes tag must come after every group and before any
                     // document bytes.
-                    headerwriter.Write((byte)3);	// write end attribute tag
+                    headerwriter.Write((byte)DelimiterTag.END_OF_ATTRIBUTES_TAG);
 
                     // write the document itself
                     if (documentData != null)

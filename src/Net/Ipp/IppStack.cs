@@ -219,7 +219,7 @@ namespace iPrint.Common.Net.Ipp
             iReturnStatus status;
             status = await IPPGetPrinterAttributes(printer, "user-rights");
             if ((status.Result == iResult.N_SUCCESS) &&
-                    ((printer.netInfo._userRoleOnServer & 0x1) != 0x1))
+                    ((printer.netInfo._userRoleOnServer & (int)UserRole.ROLE_PA_USER) != (int)UserRole.ROLE_PA_USER))
             {
                 status.SetStatus(iStatus.IPPClientNotAuthorized, 0);
                 return status;
