@@ -80,9 +80,7 @@ namespace iPrint.Common.Net.Ipp
             // Create a value and add it into the list
             if (buffer != null)
             {
-                IPPValue val = new IPPValue(buffer);
-
-                this.Values.Add(val);
+                this.Values.Add(new IPPValue(buffer));
             }
         }
 

@@ -37,11 +37,11 @@ namespace iPrint.Common.Net.Ipp
             {
                 // Octet strings are ASCII-encoded, so non-ASCII characters become '?'. All other
                 // tags use UTF-8.
-                this.value = System.Text.UTF8Encoding.ASCII.GetBytes(value);
+                this.value = Encoding.ASCII.GetBytes(value);
             }
             else
             {
-                this.value = System.Text.UTF8Encoding.UTF8.GetBytes(value);
+                this.value = Encoding.UTF8.GetBytes(value);
             }
         }
 
